@@ -2,6 +2,15 @@ using System.Drawing;
 
 namespace CleanC
 {
+    /// <summary>How a target's paths are measured, listed and cleaned.</summary>
+    enum TargetKind
+    {
+        DirectoryContents,  // every file below the folders; the folders themselves stay
+        Files,              // only the matched files
+        RecycleBin,         // the shell's bin, no paths
+        EmptyFolders        // empty subfolders below the folders
+    }
+
     /// <summary>A cleanup category: one card on the page.</summary>
     sealed class CleanTarget
     {

@@ -6,6 +6,8 @@ using System.Windows.Forms;
 
 namespace CleanC {
 
+    internal enum ButtonStyle { Primary, Secondary, Ghost, Danger }
+
     // ---- rounded button ----
     internal sealed class RoundButton : Control, IButtonControl
     {
@@ -281,7 +283,7 @@ namespace CleanC {
             if (hover)
             {
                 // Close hovers red; minimize hovers translucent white.
-                Color hc = (kind == 1) ? Color.FromArgb(220, 68, 68) : Color.FromArgb(255, 255, 255, 40);
+                Color hc = (kind == 1) ? Color.FromArgb(220, 68, 68) : Color.FromArgb(40, 255, 255, 255);
                 Theme.FillRound(g, r, Theme.S(7), hc);
             }
             Color stroke = hover ? Color.White : Color.FromArgb(190, 241, 245, 249);
