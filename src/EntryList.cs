@@ -296,7 +296,9 @@ namespace CleanC
                 else
                 {
                     // Only rows that intersect the view are drawn. For example, scroll 100 with 46
-                    // px rows starts at index 2.
+                    // px rows starts at index 2. A row scrolled partly above the view is cut at the
+                    // column header instead of painting over it.
+                    g.SetClip(new Rectangle(0, HeaderH + 1, Width, ViewHeight), CombineMode.Intersect);
                     int first = _scroll / RowH;
                     int last = Math.Min(_entries.Count - 1, (_scroll + ViewHeight) / RowH);
                     for (int i = first; i <= last; i++)
