@@ -73,6 +73,12 @@ namespace CleanC.Tests
             m.Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, clicks, x, y, 0) });
         }
 
+        /// <summary>OnShown has started the file listing and its completion has been posted back.</summary>
+        public static bool Loaded(DetailForm detail)
+        {
+            return Get<CancellationTokenSource>(detail, "_cts") != null && !Get<bool>(detail, "_loading");
+        }
+
         /// <summary>Runs the message loop, where the workers' posts land, until done or 20 s.</summary>
         public static void Pump(Func<bool> done)
         {

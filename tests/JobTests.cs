@@ -95,7 +95,7 @@ namespace CleanC.Tests
                 string summary = null;
                 using (Ui.WhenOpen<DetailForm>(detail =>
                 {
-                    if (Ui.Get<bool>(detail, "_loading")) return false;
+                    if (!Ui.Loaded(detail)) return false;
                     EntryList entries = Ui.Get<EntryList>(detail, "_list");
                     names = Ui.Get<List<CleanEntry>>(entries, "_entries").Select(e => Path.GetFileName(e.Path)).ToList();
                     summary = (string)Ui.Call(detail, "SummaryText");
@@ -119,7 +119,7 @@ namespace CleanC.Tests
             using (DetailForm detail = new DetailForm(Catalog.Create()[0]))
             {
                 detail.Show();
-                Ui.Pump(() => !Ui.Get<bool>(detail, "_loading"));
+                Ui.Pump(() => Ui.Loaded(detail));
                 EntryList list = Ui.Get<EntryList>(detail, "_list");
                 EntryEventArgs opened = null;
                 list.EntryActivated += (s, e) => opened = e;
