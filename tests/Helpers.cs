@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -19,6 +20,23 @@ namespace CleanC.Tests
     sealed class Tree : IDisposable
     {
         public readonly string Root;
+
+        [DllImport("libX11.so.6")]
+        static extern IntPtr XOpenDisplay(IntPtr name);
+
+        /// <summary>
+        /// Under Mono the first display connection, made by WinForms' one-time start-up, now and
+        /// then fails, and that failure is kept for the whole run. Every test builds a Tree before
+        /// any window, so the display is opened here first, with a few tries.
+        /// </summary>
+        static Tree()
+        {
+            try
+            {
+                for (int i = 0; i < 20 && XOpenDisplay(IntPtr.Zero) == IntPtr.Zero; i++) Thread.Sleep(50);
+            }
+            catch (DllNotFoundException) { }
+        }
 
         public Tree()
         {
