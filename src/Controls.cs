@@ -496,6 +496,8 @@ namespace CleanC {
         {
             // The clicked row comes from _hover, set by the last mouse move, not from e.Location.
             // While busy, or on an unavailable row, both toggling and activation are ignored.
+            // Some hosts (Mono) send the wheel to the focused control only, so a press takes focus.
+            Focus();
             if (e.Button == MouseButtons.Left && !_busy && _hover >= 0)
             {
                 CleanTarget t = _items[_hover];

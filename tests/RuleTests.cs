@@ -134,6 +134,20 @@ namespace CleanC.Tests
         }
 
         [Fact]
+        public void Choose_APressInTheCardListTakesFocusSoMonoHandsItTheWheel()
+        {
+            using (new Tree())
+            using (MainForm form = new MainForm())
+            {
+                form.Show();
+                RowList list = Ui.Get<RowList>(form, "_list");
+                // The gap between the first two cards.
+                Ui.Mouse(list, "OnMouseDown", 30, 77);
+                Assert.True(list.Focused);
+            }
+        }
+
+        [Fact]
         public void Clean_WithNothingCheckedWarnsWithoutAsking()
         {
             using (new Tree())
