@@ -16,10 +16,14 @@ namespace CleanC
         const uint SHERB_NOPROGRESSUI = 0x00000002;
         const uint SHERB_NOSOUND = 0x00000004;
 
-        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        /// <summary>
+        /// The shell packs this struct tightly in 32-bit processes (20 bytes) and naturally in
+        /// 64-bit ones (24 bytes). A pointer-sized cbSize with 4-byte packing gives both layouts.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode, Pack = 4)]
         struct SHQUERYRBINFO
         {
-            public int cbSize;
+            public IntPtr cbSize;
             public long i64Size;
             public long i64NumItems;
         }
@@ -38,7 +42,7 @@ namespace CleanC
             {
                 SHQUERYRBINFO info = new SHQUERYRBINFO();
                 // The shell rejects the call unless cbSize equals the marshalled struct size.
-                info.cbSize = Marshal.SizeOf(typeof(SHQUERYRBINFO));
+                info.cbSize = new IntPtr(Marshal.SizeOf(typeof(SHQUERYRBINFO)));
                 // Only the drive C bin is queried and emptied.
                 int hr = SHQueryRecycleBin("C:\\", ref info);
                 // Any non-zero HRESULT is failure, and the target is then shown as unavailable.
