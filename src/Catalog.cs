@@ -117,7 +117,8 @@ namespace CleanC
                     @"%LOCALAPPDATA%\CrashDumps",
                     @"%SystemRoot%\Minidump",
                     @"%SystemRoot%\LiveKernelReports"
-                }
+                },
+                RequiresAdmin = true
             });
 
             list.Add(new CleanTarget
@@ -203,7 +204,8 @@ namespace CleanC
                 Glyph = "空",
                 Accent = C8,
                 Kind = TargetKind.EmptyFolders,
-                Paths = new[] { @"%TEMP%", @"%SystemRoot%\Temp" }
+                Paths = new[] { @"%TEMP%", @"%SystemRoot%\Temp" },
+                RequiresAdmin = true
             });
 
             // Checked is taken from DefaultChecked only here. Later changes to DefaultChecked do
