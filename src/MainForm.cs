@@ -328,21 +328,21 @@ namespace CleanC
                     if (ct.IsCancellationRequested) break;
                     CleanTarget t = selected[i];
                     string title = t.Title;
-                    long freed = 0; int failed = 0;
+                    long freed = 0; int failed = 0; bool error = false;
                     // failed counts the files that were skipped. Any non-cancellation failure
                     // counts as nothing freed for this target, and the loop continues.
                     try { freed = DiskCleaner.Clean(t, ct, out failed); }
                     catch (OperationCanceledException) { break; }
-                    catch { }
+                    catch { error = true; }
                     // Summed only on the worker thread and passed to the UI in the final post.
                     totalFreed += freed;
                     int index = i;
                     SafePost(ctx, delegate(object _)
                     {
                         if (gen != _generation || IsDisposed) return;
-                        // Every processed target is shown as emptied, with size and count set to
-                        // zero.
-                        t.Size = 0; t.Count = 0; t.Scanned = true;
+                        // A processed target is shown as emptied, with size and count set to zero,
+                        // unless its clean failed; then its scanned figures stay.
+                        if (!error) { t.Size = 0; t.Count = 0; t.Scanned = true; }
                         _progress.Value = (float)(index + 1) / selected.Count;
                         _status = "正在清理：" + title + (failed > 0 ? "（跳过 " + failed + " 个占用文件）" : "");
                         UpdateFooter();
