@@ -420,8 +420,8 @@ namespace CleanC {
         public void SetItems(List<CleanTarget> items)
         {
             // Copies the entries, so later edits to the caller's list do not show here. Scrolling
-            // resets to the top.
-            _items.Clear(); _items.AddRange(items); _scroll = 0; Invalidate();
+            // resets to the top, and the hover index is dropped since its row may be gone.
+            _items.Clear(); _items.AddRange(items); _scroll = 0; _hover = -1; Invalidate();
         }
 
         public void SetBusy(bool busy) { _busy = busy; Invalidate(); }
@@ -516,6 +516,13 @@ namespace CleanC {
                 }
             }
             base.OnMouseDown(e);
+        }
+
+        protected override void OnResize(EventArgs e)
+        {
+            // A taller list has a smaller MaxScroll, so the offset is clamped to it again.
+            if (_scroll > MaxScroll) _scroll = MaxScroll;
+            base.OnResize(e);
         }
 
         protected override void OnMouseWheel(MouseEventArgs e)

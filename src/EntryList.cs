@@ -160,6 +160,13 @@ namespace CleanC
             Invalidate();
         }
 
+        protected override void OnResize(EventArgs e)
+        {
+            // A taller list has a smaller MaxScroll, so the offset is clamped to it again.
+            ScrollTo(_scroll);
+            base.OnResize(e);
+        }
+
         protected override void OnMouseMove(MouseEventArgs e)
         {
             if (_dragging)

@@ -113,7 +113,7 @@ namespace CleanC.Tests
         }
 
         [Fact]
-        public void Choose_UnavailableCardsAndABusyListIgnoreClicks()
+        public void Choose_UnavailableCardsABusyListAndReplacedCardsIgnoreClicks()
         {
             using (new Tree())
             using (MainForm form = new MainForm())
@@ -130,6 +130,13 @@ namespace CleanC.Tests
                 Ui.Mouse(list, "OnMouseMove", 30, 118);
                 Ui.Mouse(list, "OnMouseDown", 30, 118);
                 Assert.True(targets[1].Checked);
+
+                // The fifth card's checkbox is under the cursor when only two cards are left.
+                list.SetBusy(false);
+                Ui.Mouse(list, "OnMouseMove", 30, 364);
+                list.SetItems(targets.Take(2).ToList());
+                Ui.Mouse(list, "OnMouseDown", 30, 364);
+                Assert.True(targets[4].Checked);
             }
         }
 
@@ -144,6 +151,37 @@ namespace CleanC.Tests
                 // The gap between the first two cards.
                 Ui.Mouse(list, "OnMouseDown", 30, 77);
                 Assert.True(list.Focused);
+            }
+        }
+
+        [Fact]
+        public void Scroll_ListsMadeTallEnoughForAllRowsAfterScrollingToTheEndShowTheFirstRowAgain()
+        {
+            using (Tree tree = new Tree())
+            {
+                for (int i = 1; i <= 20; i++) tree.File("UserTemp/f" + i + ".bin", i * 100);
+                using (DetailForm detail = new DetailForm(Catalog.Create()[0]))
+                {
+                    detail.Show();
+                    Ui.Pump(() => Ui.Loaded(detail));
+                    EntryList entries = Ui.Get<EntryList>(detail, "_list");
+                    Ui.Call(entries, "OnKeyDown", new KeyEventArgs(Keys.End));
+                    // 20 rows of 46 px fit below the header, footer and margins.
+                    detail.ClientSize = new System.Drawing.Size(780, 1200);
+                    EntryEventArgs opened = null;
+                    entries.EntryActivated += (s, e) => opened = e;
+                    Ui.Mouse(entries, "OnMouseDoubleClick", 100, 50, 2);
+                    Assert.Equal("f20.bin", Path.GetFileName(opened.Path));
+                }
+                using (MainForm form = new MainForm())
+                {
+                    form.Show();
+                    RowList cards = Ui.Get<RowList>(form, "_list");
+                    Ui.Call(cards, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 30, 36, -120 * 20));
+                    // 14 cards of 72 px with 10 px gaps fit.
+                    form.ClientSize = new System.Drawing.Size(1020, 1400);
+                    Assert.Equal(0, Ui.Get<int>(cards, "_scroll"));
+                }
             }
         }
 
