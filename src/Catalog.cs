@@ -5,14 +5,14 @@ namespace CleanC
 {
     static class Catalog
     {
-        static readonly Color C1 = Color.FromArgb(16, 185, 129);
-        static readonly Color C2 = Color.FromArgb(59, 130, 246);
-        static readonly Color C3 = Color.FromArgb(139, 92, 246);
-        static readonly Color C4 = Color.FromArgb(245, 158, 11);
-        static readonly Color C5 = Color.FromArgb(236, 72, 153);
-        static readonly Color C6 = Color.FromArgb(6, 182, 212);
-        static readonly Color C7 = Color.FromArgb(239, 68, 68);
-        static readonly Color C8 = Color.FromArgb(100, 116, 139);
+        static readonly Color Green = Color.FromArgb(16, 185, 129);
+        static readonly Color Blue = Color.FromArgb(59, 130, 246);
+        static readonly Color Violet = Color.FromArgb(139, 92, 246);
+        static readonly Color Amber = Color.FromArgb(245, 158, 11);
+        static readonly Color Pink = Color.FromArgb(236, 72, 153);
+        static readonly Color Cyan = Color.FromArgb(6, 182, 212);
+        static readonly Color Red = Color.FromArgb(239, 68, 68);
+        static readonly Color Slate = Color.FromArgb(100, 116, 139);
 
         public static List<CleanTarget> Create()
         {
@@ -25,7 +25,7 @@ namespace CleanC
                 Title = "用户临时文件",
                 Description = "程序运行过程中产生的临时文件，可安全删除",
                 Glyph = "临",
-                Accent = C1,
+                Accent = Green,
                 Kind = TargetKind.DirectoryContents,
                 Paths = new[] { @"%TEMP%" }
             });
@@ -37,7 +37,7 @@ namespace CleanC
                 Title = "系统临时文件",
                 Description = "Windows 与安装程序共用的临时目录",
                 Glyph = "系",
-                Accent = C2,
+                Accent = Blue,
                 Kind = TargetKind.DirectoryContents,
                 Paths = new[] { @"%SystemRoot%\Temp" },
                 RequiresAdmin = true
@@ -48,7 +48,7 @@ namespace CleanC
                 Title = "Windows 更新缓存",
                 Description = "系统更新下载完成后残留的安装包与日志",
                 Glyph = "更",
-                Accent = C3,
+                Accent = Violet,
                 Kind = TargetKind.DirectoryContents,
                 Paths = new[] { @"%SystemRoot%\SoftwareDistribution\Download" },
                 RequiresAdmin = true
@@ -59,7 +59,7 @@ namespace CleanC
                 Title = "回收站",
                 Description = "已删除但尚未彻底从磁盘移除的文件",
                 Glyph = "回",
-                Accent = C8,
+                Accent = Slate,
                 Kind = TargetKind.RecycleBin
             });
 
@@ -71,7 +71,7 @@ namespace CleanC
                 Title = "浏览器缓存",
                 Description = "Edge / Chrome 的网页、脚本与 GPU 缓存",
                 Glyph = "浏",
-                Accent = C6,
+                Accent = Cyan,
                 Kind = TargetKind.DirectoryContents,
                 Paths = new[]
                 {
@@ -95,7 +95,7 @@ namespace CleanC
                 Title = "缩略图与图标缓存",
                 Description = "资源管理器的缩略图数据库，删除后会自动重建",
                 Glyph = "缩",
-                Accent = C4,
+                Accent = Amber,
                 Kind = TargetKind.Files,
                 Paths = new[]
                 {
@@ -110,7 +110,7 @@ namespace CleanC
                 Title = "崩溃与内存转储",
                 Description = "程序崩溃时生成的 dump 文件，通常体积很大",
                 Glyph = "崩",
-                Accent = C7,
+                Accent = Red,
                 Kind = TargetKind.DirectoryContents,
                 Paths = new[]
                 {
@@ -126,7 +126,7 @@ namespace CleanC
                 Title = "Windows 错误报告",
                 Description = "WER 收集的故障报告队列与归档",
                 Glyph = "错",
-                Accent = C4,
+                Accent = Amber,
                 Kind = TargetKind.DirectoryContents,
                 Paths = new[]
                 {
@@ -142,7 +142,7 @@ namespace CleanC
                 Title = "Internet 临时文件",
                 Description = "系统组件联网时留下的页面与资源缓存",
                 Glyph = "网",
-                Accent = C2,
+                Accent = Blue,
                 Kind = TargetKind.DirectoryContents,
                 Paths = new[] { @"%LOCALAPPDATA%\Microsoft\Windows\INetCache" }
             });
@@ -152,7 +152,7 @@ namespace CleanC
                 Title = "传递优化缓存",
                 Description = "更新分发使用的点对点缓存文件",
                 Glyph = "传",
-                Accent = C3,
+                Accent = Violet,
                 Kind = TargetKind.DirectoryContents,
                 Paths = new[] { @"%SystemRoot%\ServiceProfiles\NetworkService\AppData\Local\Microsoft\Windows\DeliveryOptimization\Cache" },
                 RequiresAdmin = true
@@ -163,7 +163,7 @@ namespace CleanC
                 Title = "预读取文件",
                 Description = "用于加速启动的预读数据，删除后会自动重建",
                 Glyph = "预",
-                Accent = C6,
+                Accent = Cyan,
                 Kind = TargetKind.Files,
                 Paths = new[] { @"%SystemRoot%\Prefetch\*.pf" },
                 RequiresAdmin = true
@@ -175,7 +175,7 @@ namespace CleanC
                 Title = "字体缓存",
                 Description = "字体渲染缓存，占用异常大时可清理",
                 Glyph = "字",
-                Accent = C1,
+                Accent = Green,
                 Kind = TargetKind.DirectoryContents,
                 Paths = new[] { @"%SystemRoot%\ServiceProfiles\LocalService\AppData\Local\FontCache" },
                 RequiresAdmin = true,
@@ -188,7 +188,7 @@ namespace CleanC
                 Title = "商店应用缓存",
                 Description = "UWP 应用的 LocalCache，清理后首次启动会变慢",
                 Glyph = "应",
-                Accent = C5,
+                Accent = Pink,
                 Kind = TargetKind.DirectoryContents,
                 Paths = new[] { @"%LOCALAPPDATA%\Packages\*\LocalCache" },
                 Danger = true,
@@ -202,7 +202,7 @@ namespace CleanC
                 Title = "空文件夹",
                 Description = "临时目录里已经不含任何文件的空目录",
                 Glyph = "空",
-                Accent = C8,
+                Accent = Slate,
                 Kind = TargetKind.EmptyFolders,
                 Paths = new[] { @"%TEMP%", @"%SystemRoot%\Temp" },
                 RequiresAdmin = true
