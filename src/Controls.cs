@@ -114,7 +114,7 @@ namespace CleanC {
             // Only the Secondary style sets a border.
             if (border != Color.Empty) Theme.StrokeRound(g, r, radius, border, 1f);
 
-            Theme.TextCenter(g, Text, Font, text, new Rectangle(r.X, r.Y, r.Width, r.Height));
+            Theme.TextCenter(g, Text, Font, text, r);
         }
     }
 
@@ -617,7 +617,7 @@ namespace CleanC {
             int rightPad = Theme.S(16) + Theme.S(24);
             int sizeW = Theme.S(110);
             Rectangle sr = new Rectangle(r.Right - rightPad - sizeW, r.Y + Theme.S(13), sizeW, Theme.S(24));
-            Rectangle sr2 = new Rectangle(r.Right - rightPad - sizeW, r.Y + Theme.S(38), sizeW, Theme.S(20));
+            Rectangle cr = new Rectangle(r.Right - rightPad - sizeW, r.Y + Theme.S(38), sizeW, Theme.S(20));
             string sizeTxt, cntTxt;
             Color sizeCol = Theme.Text;
             // Precedence is unavailable, then unscanned, then empty-folder count (count only, no
@@ -627,14 +627,13 @@ namespace CleanC {
             else if (t.Kind == TargetKind.EmptyFolders) { sizeTxt = Theme.FormatCount(t.Count) + " 个"; cntTxt = "空文件夹"; sizeCol = t.Count > 0 ? Theme.Text : Theme.Faint; }
             else { sizeTxt = Theme.FormatSize(t.Size); cntTxt = Theme.FormatCount(t.Count) + " 个文件"; sizeCol = t.Size > 0 ? Theme.Text : Theme.Faint; }
             Theme.TextRight(g, sizeTxt, Theme.F(10f, FontStyle.Bold), sizeCol, sr);
-            Theme.TextRight(g, cntTxt, Theme.F(8f), Theme.Faint, sr2);
+            Theme.TextRight(g, cntTxt, Theme.F(8f), Theme.Faint, cr);
 
             // texts (left)
             int textLeft = ir.Right + Theme.S(14);
-            // Despite its name this is a width: the span from textLeft to Theme.S(12) before the
-            // size column.
-            int textRight = sr.X - textLeft - Theme.S(12);
-            Rectangle tr = new Rectangle(textLeft, r.Y + Theme.S(12), textRight, Theme.S(24));
+            // The text spans from textLeft to Theme.S(12) before the size column.
+            int textW = sr.X - textLeft - Theme.S(12);
+            Rectangle tr = new Rectangle(textLeft, r.Y + Theme.S(12), textW, Theme.S(24));
             Theme.TextLeft(g, t.Title, Theme.F(10.5f, FontStyle.Bold), t.Available ? Theme.Text : Theme.Faint, tr);
 
             // The badge starts Theme.S(8) after the measured bold title, so it uses the same font
@@ -652,21 +651,21 @@ namespace CleanC {
             }
 
             Theme.TextLeft(g, t.Description, Theme.F(8.5f), Theme.SubText,
-                new Rectangle(textLeft, r.Y + Theme.S(37), textRight, Theme.S(22)));
+                new Rectangle(textLeft, r.Y + Theme.S(37), textW, Theme.S(22)));
 
             // drill-in chevron at the far right edge of the row — faint while busy
             int ch = Theme.S(24);
             // The chevron is centred in the Theme.S(24) slot that rightPad reserves, inside the
             // Theme.S(16) edge pad.
-            int cxx = r.Right - Theme.S(16) - ch / 2;
-            int cyy = r.Y + r.Height / 2;
+            int cx = r.Right - Theme.S(16) - ch / 2;
+            int cy = r.Y + r.Height / 2;
             using (Pen p = new Pen((hover && !_busy) ? Theme.Accent : Theme.Faint, Math.Max(1.4f, Theme.S(1) + 0.6f)))
             {
                 p.StartCap = LineCap.Round; p.EndCap = LineCap.Round; p.LineJoin = LineJoin.Round;
                 g.DrawLines(p, new PointF[] {
-                    new PointF(cxx - Theme.S(3), cyy - Theme.S(6)),
-                    new PointF(cxx + Theme.S(3), cyy),
-                    new PointF(cxx - Theme.S(3), cyy + Theme.S(6))
+                    new PointF(cx - Theme.S(3), cy - Theme.S(6)),
+                    new PointF(cx + Theme.S(3), cy),
+                    new PointF(cx - Theme.S(3), cy + Theme.S(6))
                 });
             }
         }
@@ -692,12 +691,12 @@ namespace CleanC {
             // Thumb height is proportional to the visible share, never below Theme.S(40) and never
             // above Height. For example, Height 300 and content 600 give 150. Math.Max(1, …)
             // guards the division.
-            int thumbH = Math.Max(Theme.S(40), (int)((float)Height * (float)Height / Math.Max(1, contentH)));
+            int thumbH = Math.Max(Theme.S(40), (int)((float)Height * Height / Math.Max(1, contentH)));
             if (thumbH > Height) thumbH = Height;
             int trackH = Height - thumbH;
             // Maps _scroll in 0..MaxScroll onto 0..trackH, so the thumb touches bottom exactly at
             // MaxScroll.
-            int thumbY = (MaxScroll == 0) ? 0 : (int)((float)_scroll / (float)MaxScroll * trackH);
+            int thumbY = (MaxScroll == 0) ? 0 : (int)((float)_scroll / MaxScroll * trackH);
             Rectangle thumb = new Rectangle(x, thumbY, sw, thumbH);
             Theme.FillRound(g, thumb, sw / 2, Color.FromArgb(190, 203, 213, 225));
         }
