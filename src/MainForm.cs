@@ -116,10 +116,10 @@ namespace CleanC
             int w = ClientSize.Width, h = ClientSize.Height;
             int pad = Theme.S(28);
             int footerH = Theme.S(92);
-            int headerH2 = Theme.S(112);
-            _header.SetBounds(0, 0, w, headerH2);
+            int headerH = Theme.S(112);
+            _header.SetBounds(0, 0, w, headerH);
             _footer.SetBounds(0, h - footerH, w, footerH);
-            _list.SetBounds(pad, headerH2 + Theme.S(20), w - pad * 2, h - headerH2 - Theme.S(20) - footerH);
+            _list.SetBounds(pad, headerH + Theme.S(20), w - pad * 2, h - headerH - Theme.S(20) - footerH);
             _progress.SetBounds(0, h - Theme.S(4), w, Theme.S(4));
 
             int bh = Theme.S(42);
@@ -145,9 +145,9 @@ namespace CleanC
             int l = Theme.S(28);
             Theme.TextLeft(g, SummaryText(), Theme.F(11f, FontStyle.Bold), Theme.Text,
                 new Rectangle(l, Theme.S(20), Theme.S(420), Theme.S(26)));
-            Rectangle barShadow = new Rectangle(l, Theme.S(48), Theme.S(430), Theme.S(22));
+            Rectangle statusR = new Rectangle(l, Theme.S(48), Theme.S(430), Theme.S(22));
             Color c = _statusWarn ? Theme.Warn : (_hasResult ? Theme.Accent : Theme.SubText);
-            Theme.TextLeft(g, _status, Theme.F(8.5f), c, barShadow);
+            Theme.TextLeft(g, _status, Theme.F(8.5f), c, statusR);
         }
 
         string SummaryText()

@@ -16,8 +16,7 @@ namespace CleanC
             List<string> result = new List<string>();
             try
             {
-                string specific = Environment.ExpandEnvironmentVariables(pattern);
-                ExpandInto(specific, result);
+                ExpandInto(Environment.ExpandEnvironmentVariables(pattern), result);
             }
             catch { }
             return result;

@@ -35,12 +35,12 @@ namespace CleanC
                     return false;
 
                 case TargetKind.EmptyFolders:
-                    foreach (string pattern in Expand(t))
+                    foreach (string path in Expand(t))
                     {
                         // A cancel between paths returns quietly. A cancel during the walk throws.
                         if (ct.IsCancellationRequested) return truncated;
-                        if (!Directory.Exists(pattern)) continue;
-                        List<string> dirs = PathUtil.FindEmptyDirs(pattern, ct);
+                        if (!Directory.Exists(path)) continue;
+                        List<string> dirs = PathUtil.FindEmptyDirs(path, ct);
                         foreach (string d in dirs)
                         {
                             ct.ThrowIfCancellationRequested();
@@ -57,13 +57,13 @@ namespace CleanC
                     return truncated;
 
                 default:
-                    foreach (string pattern in Expand(t))
+                    foreach (string path in Expand(t))
                     {
                         if (ct.IsCancellationRequested) break;
 
-                        if (Directory.Exists(pattern))
+                        if (Directory.Exists(path))
                         {
-                            PathUtil.WalkFiles(pattern, (file, len) =>
+                            PathUtil.WalkFiles(path, (file, len) =>
                             {
                                 if (ct.IsCancellationRequested) return;
                                 // The callback cannot stop WalkFiles, so past the cap it only
@@ -77,14 +77,14 @@ namespace CleanC
                                 onEntry(entry);
                             }, ct);
                         }
-                        else if (File.Exists(pattern))
+                        else if (File.Exists(path))
                         {
                             if (count >= MaxEntries) { truncated = true; break; }
                             long len = 0;
-                            try { len = new FileInfo(pattern).Length; } catch { }
+                            try { len = new FileInfo(path).Length; } catch { }
                             count++;
                             CleanEntry entry = new CleanEntry();
-                            entry.Path = pattern;
+                            entry.Path = path;
                             entry.Size = len;
                             onEntry(entry);
                         }
