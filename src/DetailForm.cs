@@ -368,7 +368,7 @@ namespace CleanC
 
         string FooterHint2()
         {
-            if (_truncated) return "文件过多，列表仅显示前 " + Theme.FormatCount(100000) + " 项";
+            if (_truncated) return "文件过多，列表仅显示前 " + Theme.FormatCount(TargetLister.MaxEntries) + " 项";
             if (_target.Kind == TargetKind.RecycleBin) return "无法单独恢复或删除其中的项目";
             return "清理时会自动跳过正在被系统占用的文件";
         }
